@@ -20,7 +20,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 					trading_router.global_the_trade_manager,
 					the_settings.slippage);
 			}
-			if (the_settings.daily_profit_target_action == DAILY_PROFIT_TARGET_ACTION.DAILY_PROFIT_TARGET_ACTION_DO_NOTHING ||
+			if (the_settings.daily_profit_target_action == DAILY_PROFIT_TARGET_ACTION.DAILY_PROFIT_TARGET_ACTION_HALT_EA ||
 				the_settings.daily_profit_target_action == DAILY_PROFIT_TARGET_ACTION.DAILY_PROFIT_TARGET_ACTION_CLOSE_ALL_AND_HALT_EA)
 			{
 				trading_router.the_ea_halt_activate_manager.halt_ea(trading_router,
@@ -39,7 +39,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 					trading_router.global_the_trade_manager,
 					the_settings.slippage);
 			}
-			if (the_settings.daily_loss_target_action == DAILY_LOSS_TARGET_ACTION.DAILY_LOSS_TARGET_ACTION_DO_NOTHING ||
+			if (the_settings.daily_loss_target_action == DAILY_LOSS_TARGET_ACTION.DAILY_LOSS_TARGET_ACTION_HALT_EA ||
 				the_settings.daily_loss_target_action == DAILY_LOSS_TARGET_ACTION.DAILY_LOSS_TARGET_ACTION_CLOSE_ALL_AND_HALT_EA)
 			{
 				trading_router.the_ea_halt_activate_manager.halt_ea(trading_router,

@@ -32,7 +32,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 		}
 		public bool is_halt_ea_reason_command(HALT_EA_REASON reason)
 		{
-			return ((reason == HALT_EA_REASON.HALT_EA_REASON_JUST_START) ||
+			return ((reason == HALT_EA_REASON.HALT_EA_REASON_FROM_MESSAGE_EAOFF) ||
 				(reason == HALT_EA_REASON.HALT_EA_REASON_FROM_MESSAGE_CLOSEALLEAOFF));
 		}
 		public EaHaltActivateManager()

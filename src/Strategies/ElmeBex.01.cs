@@ -759,7 +759,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             else if (signal == "EAOFF")
             {
                 the_ea_halt_activate_manager.halt_ea(this,
-                    HALT_EA_REASON.HALT_EA_REASON_FROM_MESSAGE_EAOFF);
+                    HALT_EA_REASON.HALT_EA_REASON_FROM_MESSAGE_EAOFF, 0);
                 return true;
             }
             else if (!the_ea_halt_activate_manager.is_ea_active())
@@ -808,7 +808,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 bool result = signal_close_all(
                     remaining_field_names, remaining_field_values, number_of_remaining_fields, global_the_settings, global_the_trade_manager);
                 the_ea_halt_activate_manager.halt_ea(this,
-                    HALT_EA_REASON.HALT_EA_REASON_FROM_MESSAGE_CLOSEALLEAOFF);
+                    HALT_EA_REASON.HALT_EA_REASON_FROM_MESSAGE_CLOSEALLEAOFF, 0);
                 return result;
             }
             else if (signal == "CLOSE")

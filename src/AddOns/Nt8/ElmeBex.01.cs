@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Windows.Media;
 using System.Xml.Serialization;
 using System.Windows;
-using System.Windows.Controls;
 using NinjaTrader.Cbi;
 using NinjaTrader.Data;
 using NinjaTrader.Gui;

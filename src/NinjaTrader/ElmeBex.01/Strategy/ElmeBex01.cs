@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel;
 using System.Linq;
 using System.Timers;
-using System.Windows.Threading;
 using System.Xml.Serialization;
 
 using NinjaTrader.NinjaScript.DrawingTools;
@@ -260,6 +259,15 @@ namespace NinjaTrader.NinjaScript.Strategies
 	{
 		TRADE_MANAGER_TRADE_DIRECTION_BUY,
 		TRADE_MANAGER_TRADE_DIRECTION_SELL
+	}
+	
+	public enum eTcpMessageType : byte
+	{
+		PERSISTENCE_REGISTER = 1,
+		PERSISTENCE_VALID_REGISTER = 2,
+		HEART_BEAT_REQUEST = 3,
+		HEART_BEAT_RESPONSE = 4,
+		RETURN_BROADCAST = 5
 	}
 	
 }

@@ -4,8 +4,6 @@ using System.ComponentModel; // Only required for user parameters
 using System.ComponentModel.DataAnnotations; // Only required for user parameters
 using System.Windows;
 using NinjaTrader.Cbi;
-using NinjaTrader.Core.FloatingPoint;
-using NinjaTrader.NinjaScript.Indicators;
 using NinjaTrader.NinjaScript.DrawingTools;
 #endregion
 

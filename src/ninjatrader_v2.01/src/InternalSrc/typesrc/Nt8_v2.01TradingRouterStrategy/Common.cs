@@ -59,7 +59,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 if (position_ticket > 0)
                 {
                     // magic restriction
-                    if (the_settings.magic_restriction_type == MAGIC_RESTRICTION_TYPE.ONLY_EA_MAGIC_NUMBER)
+                    if (the_settings.magic_restriction_type == MAGIC_RESTRICTION_TYPE.MAGIC_RESTRICTION_TYPE_ON)
                     {
                         if (the_settings.ea_magic_number != the_strategy.the_trade_API.MY_PositionGetInteger_POSITION_MAGIC())
                         {
