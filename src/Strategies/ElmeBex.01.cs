@@ -154,6 +154,8 @@ namespace NinjaTrader.NinjaScript.Strategies
         #region User Inputs
         [Display(Name = "AlriNo Client Token", Description = "AlriNo Client Token", GroupName = "Basic Settings", Order = 1)]
         public string input_client_token { get; set;} 
+        [Display(Name = "Server Host", Description = "Signal relay server host", GroupName = "Basic Settings", Order = 2)]
+        public string input_host { get; set; }
 		
         [Display(Name = "Start Time (Local Time)", Description = "Start Time", GroupName = "====== Miscellaneous ======", Order = 44)]
         public string input_start_time { get; set; }
@@ -299,7 +301,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
             try
             {
-                socket.Connect(InpHost, InpPort);
+                socket.Connect(input_host, InpPort);
             }
             catch
             {
@@ -602,6 +604,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 BarsRequiredToTrade = 20;
                 IsInstantiatedOnEachOptimizationIteration = true;
                 input_client_token = "";
+                input_host = InpHost;
                 input_start_time = "00:00";
                 input_end_time = "24:00";
                 input_prefix = "";

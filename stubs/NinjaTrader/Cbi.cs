@@ -166,7 +166,6 @@ namespace NinjaTrader.Cbi
                         : (buy ? price >= order.StopPrice : price <= order.StopPrice);
                     if (crossed) Fill(order);
                 }
-                foreach (Position position in positions) PositionUpdate?.Invoke(position);
             }
         }
 

@@ -1,0 +1,61 @@
+using System.Threading;
+using System.Threading.Tasks;
+using NinjaTrader.Cbi;
+using NinjaTrader.NinjaScript;
+
+namespace Tests
+{
+    // Starting the strategy against the relay stand-in, and the ways a start fails.
+    public class StartTests
+    {
+        [Fact]
+        public void Start_registers_shows_it_is_active_and_trades_a_broadcast()
+        {
+            using Session session = new Session().Connected();
+            Assert.True(Session.Wait(() => session.Chart.Contains(" Strategy is active") && session.Chart.Contains("Strategy in Active Hour: Yes")), session.Chart);
+            session.Send("N_SIGNAL=BUY|N_SYMBOL=ES 12-26|N_QTY=2|");
+            Assert.True(Session.Wait(() => session.Position?.MarketPosition == MarketPosition.Long && session.Position.Quantity == 2));
+        }
+
+        [Fact]
+        public void No_relay_listening_stops_with_ES0001_and_no_main_loop()
+        {
+            using Session session = new Session(relay_listening: false).Start();
+            Assert.True(session.Logged("ES0001: Cannot start strategy!"));
+            Thread.Sleep(1500);
+            Assert.StartsWith("ES0001", session.Chart);
+        }
+
+        [Fact]
+        public void A_token_the_relay_does_not_serve_ends_with_ES0002()
+        {
+            using Session session = new Session().Start("input_client_token=WRONG");
+            Assert.True(Session.Wait(() => session.Logged("ES0002: Cannot start script!")));
+            Thread.Sleep(1500);
+            Assert.StartsWith("ES0002", session.Chart);
+        }
+
+        [Fact]
+        public void A_dropped_connection_is_registered_again()
+        {
+            using Session session = new Session().Connected();
+            session.relay.Drop_Clients();
+            Assert.True(Session.Wait(() => session.Logged("Server is connected again!")));
+        }
+
+        [Fact]
+        public void No_account_stops_with_ES0053()
+        {
+            using Session session = new Session(with_account: false).Start();
+            Assert.True(session.Logged("ES0053: You don't have Ninja account."));
+            Assert.StartsWith("ES0053", session.Chart);
+        }
+
+        [Fact]
+        public void Terminated_ends_the_main_loop()
+        {
+            using Session session = new Session().Connected();
+            Assert.True(Task.Run(() => session.strategy.SetState(State.Terminated)).Wait(5000));
+        }
+    }
+}
