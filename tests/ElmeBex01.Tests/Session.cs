@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Example;
 using NinjaTrader.Cbi;
+using NinjaTrader.Core;
 using NinjaTrader.Gui.Chart;
 using NinjaTrader.NinjaScript;
 using NinjaTrader.NinjaScript.Strategies;
@@ -24,8 +26,10 @@ namespace Tests
         public ElmeBex01 strategy;
         readonly List<string> log = new List<string>();
 
-        public Session(bool relay_listening = true, bool with_account = true)
+        public Session(bool relay_listening = true, bool with_account = true, string symbols = "")
         {
+            Globals.UserDataDir = Directory.CreateTempSubdirectory().FullName + "/";
+            File.WriteAllText(Globals.UserDataDir + "TradingRouter\\symbols.txt", symbols);
             NinjaScript.Logged += Collect;
             Account.All.Clear();
             if (with_account) Account.All.Add(account);
@@ -73,7 +77,9 @@ namespace Tests
             return true;
         }
 
-        public Position Position => account.Positions.FirstOrDefault(p => p.Instrument == instrument);
+        public Position Position => Position_Of(instrument);
+
+        public Position Position_Of(Instrument held) => account.Positions.FirstOrDefault(p => p.Instrument == held);
 
         public Order[] Working => account.Orders.Where(o => o.OrderState == OrderState.Working).ToArray();
 
