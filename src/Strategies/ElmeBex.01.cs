@@ -157,6 +157,59 @@ namespace NinjaTrader.NinjaScript.Strategies
         [Display(Name = "Server Host", Description = "Signal relay server host", GroupName = "Basic Settings", Order = 2)]
         public string input_host { get; set; }
 		
+        [Display(Name = "Daily PL", Description = "Daily Profit in percentage or cash amount\nLeave blank for no daily profit target", GroupName = "====== Risk Management ======", Order = 21)]
+        public double input_daily_profit { get; set; }
+        [Display(Name = "Daily PL Amount", Description = "Daily Profit Target Type: in percentage or cash amount", GroupName = "====== Risk Management ======", Order = 22)]
+        [TypeConverter(typeof(EnumDescriptionConverter))]
+        public DAILY_PROFIT_TYPE input_daily_profit_type { get; set; }
+        [Display(Name = "Daily PL Action", Description = "Daily Profit Target Action: close all on chart and disable autotrading,\nclose all on chart and autotrade halt for a certain specified period,\nno action, disable autotrading or enable autotading", GroupName = "====== Risk Management ======", Order = 23)]
+        [TypeConverter(typeof(EnumDescriptionConverter))]
+        public DAILY_PROFIT_TARGET_ACTION input_daily_profit_target_action { get; set; }
+        [Display(Name = "Daily PL Halt Hours", Description = "Hours to autotrade halt for when daily profit target is achieved", GroupName = "====== Risk Management ======", Order = 24)]
+        public UInt32 input_daily_profit_target_halt_ea_hours { get; set; }
+        [Display(Name = "Daily PL Halt Mins", Description = "Minutes to autotrade halt for when daily profit target is achieved", GroupName = "====== Risk Management ======", Order = 25)]
+        public UInt32 input_daily_profit_target_halt_ea_mins { get; set; }
+        [Display(Name = "Daily LS", Description = "Daily Loss in percentage or cash amount\nLeave blank for no daily profit target", GroupName = "====== Risk Management ======", Order = 26)]
+        public double input_daily_loss { get; set; }
+        [Display(Name = "Daily LS Amount", Description = "Daily Loss Target Type: in percentage or cash amount", GroupName = "====== Risk Management ======", Order = 27)]
+        [TypeConverter(typeof(EnumDescriptionConverter))]
+        public DAILY_LOSS_TYPE input_daily_loss_type { get; set; }
+        [Display(Name = "Daily LS Action", Description = "Daily loss Target Action: close all on chart and disable autotrading,\nclose all on chart and autotrade halt for a certain specified period,\nno action, disable autotrading or enable autotading", GroupName = "====== Risk Management ======", Order = 28)]
+        [TypeConverter(typeof(EnumDescriptionConverter))]
+        public DAILY_LOSS_TARGET_ACTION input_daily_loss_target_action { get; set; }
+        [Display(Name = "Daily LS Halt Hours", Description = "Hours to autotrade halt for when daily loss target is achieved", GroupName = "====== Risk Management ======", Order = 29)]
+        public UInt32 input_daily_loss_target_halt_ea_hours { get; set; }
+        [Display(Name = "Daily LS Halt Mins", Description = "Minutes to autotrade halt for when daily loss target is achieved", GroupName = "====== Risk Management ======", Order = 30)]
+        public UInt32 input_daily_loss_target_halt_ea_mins { get; set; }
+        [Display(Name = "Daily PL/LS Check Time", Description = "Hour:Minute format (24-hour) Daily Loss/Profit is checked at the time", GroupName = "====== Risk Management ======", Order = 31)]
+        public string input_daily_profit_loss_check_time { get; set; }
+        [Display(Name = "PL/LS Retry - Server Start", Description = "If last time is checked after today's check time, then retry to check daily profit/loss when the strategy is running on the server, otherwise, the next check will happen at today's check time", GroupName = "====== Risk Management ======", Order = 32)]
+        [TypeConverter(typeof(EnumDescriptionConverter))]
+        public CHECK_DAILY_PROFIT_LOSS_ON_START input_check_daily_profit_loss_on_start { get; set; }
+        [Display(Name = "Cumulative PL", Description = "Cumulative Profit in percentage or cash amount\nLeave blank for no daily profit target", GroupName = "====== Risk Management ======", Order = 33)]
+        public double input_cumulative_profit { get; set; }
+        [Display(Name = "Cumulative PL Amount", Description = "Cumulative Profit Target Type: in percentage or cash amount", GroupName = "====== Risk Management ======", Order = 34)]
+        [TypeConverter(typeof(EnumDescriptionConverter))]
+        public CUMULATIVE_PROFIT_TYPE input_cumulative_profit_type { get; set; }
+        [Display(Name = "Cumulative PL Action", Description = "Cumulative Profit Target Action: close all on chart and disable autotrading,\nclose all on chart and autotrade halt for a certain specified period,\nno action, disable autotrading or enable autotading", GroupName = "====== Risk Management ======", Order = 35)]
+        [TypeConverter(typeof(EnumDescriptionConverter))]
+        public CUMULATIVE_PROFIT_TARGET_ACTION input_cumulative_profit_target_action { get; set; }
+        [Display(Name = "Cumulative PL Halt Hours", Description = "Hours to autotrade halt for when cumulative profit target is achieved", GroupName = "====== Risk Management ======", Order = 36)]
+        public UInt32 input_cumulative_profit_target_halt_ea_hours { get; set; }
+        [Display(Name = "Cumulative PL Halt Mins", Description = "Minutes to autotrade halt for when cumulative profit target is achieved", GroupName = "====== Risk Management ======", Order = 37)]
+        public UInt32 input_cumulative_profit_target_halt_ea_mins { get; set; }
+        [Display(Name = "Cumulative LS", Description = "Cumulative Loss in percentage or cash amount\nLeave blank for no daily profit target", GroupName = "====== Risk Management ======", Order = 38)]
+        public double input_cumulative_loss { get; set; }
+        [Display(Name = "Cumulative LS Amount", Description = "Cumulative Loss Target Type: in percentage or cash amount", GroupName = "====== Risk Management ======", Order = 39)]
+        [TypeConverter(typeof(EnumDescriptionConverter))]
+        public CUMULATIVE_LOSS_TYPE input_cumulative_loss_type { get; set; }
+        [Display(Name = "Cumulative LS Action", Description = "Cumulative loss Target Action: close all on chart and disable autotrading,\nclose all on chart and autotrade halt for a certain specified period,\nno action, disable autotrading or enable autotading", GroupName = "====== Risk Management ======", Order = 40)]
+        [TypeConverter(typeof(EnumDescriptionConverter))]
+        public CUMULATIVE_LOSS_TARGET_ACTION input_cumulative_loss_target_action { get; set; }
+        [Display(Name = "Cumulative LS Halt Hours", Description = "Hours to autotrade halt for when cumulative loss target is achieved", GroupName = "====== Risk Management ======", Order = 41)]
+        public UInt32 input_cumulative_loss_target_halt_ea_hours { get; set; }
+        [Display(Name = "Cumulative LS Halt Mins", Description = "Minutes to autotrade halt for when cumulative loss target is achieved", GroupName = "====== Risk Management ======", Order = 42)]
+        public UInt32 input_cumulative_loss_target_halt_ea_mins { get; set; }
         [Display(Name = "Start Time (Local Time)", Description = "Start Time", GroupName = "====== Miscellaneous ======", Order = 44)]
         public string input_start_time { get; set; }
         [Display(Name = "End Time (Local Time)", Description = "End Time", GroupName = "====== Miscellaneous ======", Order = 45)]
@@ -495,6 +548,12 @@ namespace NinjaTrader.NinjaScript.Strategies
                 try
                 {
                     the_running_time_manager.run(this);
+                    the_ea_halt_activate_manager.run(this, global_the_settings);
+                    if (the_ea_halt_activate_manager.is_ea_active())
+                    {
+                        the_daily_risk_management.run(this, global_the_settings);
+                        the_cumulative_risk_management.run(this, global_the_settings);
+                    }
                     the_trade_API.MY_Comment(this, Common.get_comment_string(this, global_the_settings,
                         the_running_time_manager.is_in_running_time(), time_when_connected));
                     this.ForceRefresh();
@@ -605,6 +664,19 @@ namespace NinjaTrader.NinjaScript.Strategies
                 IsInstantiatedOnEachOptimizationIteration = true;
                 input_client_token = "";
                 input_host = InpHost;
+                input_daily_profit = 0;
+                input_daily_profit_target_halt_ea_hours = 0;
+                input_daily_profit_target_halt_ea_mins = 0;
+                input_daily_loss = 0;
+                input_daily_loss_target_halt_ea_hours = 0;
+                input_daily_loss_target_halt_ea_mins = 0;
+                input_daily_profit_loss_check_time = "00:00";
+                input_cumulative_profit = 0;
+                input_cumulative_profit_target_halt_ea_hours = 0;
+                input_cumulative_profit_target_halt_ea_mins = 0;
+                input_cumulative_loss = 0;
+                input_cumulative_loss_target_halt_ea_hours = 0;
+                input_cumulative_loss_target_halt_ea_mins = 0;
                 input_start_time = "00:00";
                 input_end_time = "24:00";
                 input_prefix = "";
@@ -640,6 +712,8 @@ namespace NinjaTrader.NinjaScript.Strategies
                     global_the_settings.internal_start_time_min,
                     global_the_settings.internal_end_time_hour,
                     global_the_settings.internal_end_time_min);
+                the_daily_risk_management.initialize(this, global_the_settings);
+                the_cumulative_risk_management.initialize(this);
 
                 main_thread = new Thread(new ParameterizedThreadStart(MainThread));
                 main_thread.Start(this);//pass "this"
@@ -1236,8 +1310,11 @@ namespace NinjaTrader.NinjaScript.Strategies
                 the_trade_API.MY_Print(this, "n_symbol is not the chart symbol!");
                 return false;
             }
+            return close_all();
+        }
 
-            
+        public bool close_all()
+        {
             try
             {
                 foreach (var ord in Account.Orders)

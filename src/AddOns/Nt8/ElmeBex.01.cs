@@ -876,6 +876,35 @@ namespace NinjaTrader.NinjaScript.Strategies
                 tr.global_the_settings.internal_end_time_min = 0;
             }
 
+            tr.global_the_settings.daily_profit = tr.input_daily_profit;
+            tr.global_the_settings.daily_profit_type = tr.input_daily_profit_type;
+            tr.global_the_settings.daily_profit_target_action = tr.input_daily_profit_target_action;
+            tr.global_the_settings.daily_profit_target_halt_ea_hours = tr.input_daily_profit_target_halt_ea_hours;
+            tr.global_the_settings.daily_profit_target_halt_ea_mins = tr.input_daily_profit_target_halt_ea_mins;
+            tr.global_the_settings.daily_loss = tr.input_daily_loss;
+            tr.global_the_settings.daily_loss_type = tr.input_daily_loss_type;
+            tr.global_the_settings.daily_loss_target_action = tr.input_daily_loss_target_action;
+            tr.global_the_settings.daily_loss_target_halt_ea_hours = tr.input_daily_loss_target_halt_ea_hours;
+            tr.global_the_settings.daily_loss_target_halt_ea_mins = tr.input_daily_loss_target_halt_ea_mins;
+            tr.global_the_settings.daily_profit_loss_check_time = tr.input_daily_profit_loss_check_time;
+            tr.global_the_settings.check_daily_profit_loss_on_start = tr.input_check_daily_profit_loss_on_start;
+            tr.global_the_settings.cumulative_profit = tr.input_cumulative_profit;
+            tr.global_the_settings.cumulative_profit_type = tr.input_cumulative_profit_type;
+            tr.global_the_settings.cumulative_profit_target_action = tr.input_cumulative_profit_target_action;
+            tr.global_the_settings.cumulative_profit_target_halt_ea_hours = tr.input_cumulative_profit_target_halt_ea_hours;
+            tr.global_the_settings.cumulative_profit_target_halt_ea_mins = tr.input_cumulative_profit_target_halt_ea_mins;
+            tr.global_the_settings.cumulative_loss = tr.input_cumulative_loss;
+            tr.global_the_settings.cumulative_loss_type = tr.input_cumulative_loss_type;
+            tr.global_the_settings.cumulative_loss_target_action = tr.input_cumulative_loss_target_action;
+            tr.global_the_settings.cumulative_loss_target_halt_ea_hours = tr.input_cumulative_loss_target_halt_ea_hours;
+            tr.global_the_settings.cumulative_loss_target_halt_ea_mins = tr.input_cumulative_loss_target_halt_ea_mins;
+
+            if(get_24_hours_minutes_from_string(tr, tr.global_the_settings.daily_profit_loss_check_time, out tr.global_the_settings.internal_dialy_profit_loss_check_hour, out tr.global_the_settings.internal_daily_profit_loss_check_min) == false)
+            {
+                tr.global_the_settings.internal_dialy_profit_loss_check_hour = 0;
+                tr.global_the_settings.internal_daily_profit_loss_check_min = 0;
+            }
+
             // remove space on both sides
             string temp_str = tr.input_prefix;
             int start = 0;

@@ -71,6 +71,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
             }
             int orders_total = the_strategy.the_trade_API.MY_OrdersTotal();
+            the_strategy.close_all();
         }
         public static bool HourMinAfterHourMinBLessThanXMinutes(int a_hour, int a_min, int b_hour, int b_min, int x_mins)
         {
