@@ -157,6 +157,12 @@ namespace NinjaTrader.NinjaScript.Strategies
         [Display(Name = "Server Host", Description = "Signal relay server host", GroupName = "Basic Settings", Order = 2)]
         public string input_host { get; set; }
 		
+        [Display(Name = "Account Filter", Description = "Account Filter: no filter, by balance, by equity or by free margin", GroupName = "====== General ======", Order = 11)]
+        [TypeConverter(typeof(EnumDescriptionConverter))]
+        public ACCOUNT_FILTER_TYPE input_account_filte_type { get; set; }
+        [Display(Name = "Pyramiding", Description = "Pyramiding: no restriction, only if the symbol doesn't have an open position, or don't allow with same S/L and T/P", GroupName = "====== General ======", Order = 12)]
+        [TypeConverter(typeof(EnumDescriptionConverter))]
+        public PYRAMIDING_TYPE input_pyramiding_type { get; set; }
         [Display(Name = "Daily PL", Description = "Daily Profit in percentage or cash amount\nLeave blank for no daily profit target", GroupName = "====== Risk Management ======", Order = 21)]
         public double input_daily_profit { get; set; }
         [Display(Name = "Daily PL Amount", Description = "Daily Profit Target Type: in percentage or cash amount", GroupName = "====== Risk Management ======", Order = 22)]
@@ -664,6 +670,8 @@ namespace NinjaTrader.NinjaScript.Strategies
                 IsInstantiatedOnEachOptimizationIteration = true;
                 input_client_token = "";
                 input_host = InpHost;
+                input_account_filte_type = ACCOUNT_FILTER_TYPE.ACCOUNT_FILTER_BALANCE;
+                input_pyramiding_type = PYRAMIDING_TYPE.PYRAMIDING_ALL;
                 input_daily_profit = 0;
                 input_daily_profit_target_halt_ea_hours = 0;
                 input_daily_profit_target_halt_ea_mins = 0;
@@ -1090,6 +1098,11 @@ namespace NinjaTrader.NinjaScript.Strategies
                 return false;
             }
             
+            if (!the_trade_manager.CanMakeMarketTrade(n_symbol, TRADE_MANAGER_TRADE_DIRECTION.TRADE_MANAGER_TRADE_DIRECTION_BUY,
+                the_settings, remaining_field_detail, this))
+            {
+                return false;
+            }
             signal_name_count = signal_name_count + 1;
             string signal_name = signal_name_count.ToString() + DateTime.Now.Ticks.ToString();
             SetMarketOrderSLTP(signal_name, symbol_barindex, remaining_field_detail, OrderAction.Buy);
@@ -1582,6 +1595,11 @@ namespace NinjaTrader.NinjaScript.Strategies
                 return false;
             }
 			
+            if (!the_trade_manager.CanMakeMarketTrade(n_symbol, TRADE_MANAGER_TRADE_DIRECTION.TRADE_MANAGER_TRADE_DIRECTION_SELL,
+                the_settings, remaining_field_detail, this))
+            {
+                return false;
+            }
             signal_name_count = signal_name_count + 1;
             string signal_name = signal_name_count.ToString() + DateTime.Now.Ticks.ToString();
             SetMarketOrderSLTP(signal_name, symbol_barindex, remaining_field_detail, OrderAction.Sell);

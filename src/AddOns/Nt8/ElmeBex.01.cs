@@ -876,6 +876,8 @@ namespace NinjaTrader.NinjaScript.Strategies
                 tr.global_the_settings.internal_end_time_min = 0;
             }
 
+            tr.global_the_settings.account_filte_type = tr.input_account_filte_type;
+            tr.global_the_settings.pyramiding_type = tr.input_pyramiding_type;
             tr.global_the_settings.daily_profit = tr.input_daily_profit;
             tr.global_the_settings.daily_profit_type = tr.input_daily_profit_type;
             tr.global_the_settings.daily_profit_target_action = tr.input_daily_profit_target_action;

@@ -113,7 +113,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 			else if(the_settings.pyramiding_type == PYRAMIDING_TYPE.PYRAMIDING_PROFIT_ONLY) {
 				// make sure all is positive, in order to make the trade
 				double net_profit = 0;
-				if(!lib_symbol_direction_positions_net_profit(remaining_field_detail.symbol, 
+				if(!lib_symbol_direction_positions_net_profit(symbol, 
 					trade_direction, ref net_profit))
 					{ return false; }
 				if(net_profit >= 0) { return true; } else { return false; }
@@ -131,6 +131,15 @@ namespace NinjaTrader.NinjaScript.Strategies
 		public bool lib_symbol_direction_positions_net_profit(string symbol, TRADE_MANAGER_TRADE_DIRECTION trade_direction, 
 		ref double net_profit)
 		{
+			net_profit = 0;
+			MarketPosition direction = trade_direction == TRADE_MANAGER_TRADE_DIRECTION.TRADE_MANAGER_TRADE_DIRECTION_BUY ? MarketPosition.Long : MarketPosition.Short;
+			foreach (Position position in Account.All[0].Positions)
+			{
+				if (position.Instrument.FullName == symbol && position.MarketPosition == direction)
+				{
+					net_profit += position.GetUnrealizedProfitLoss(PerformanceUnit.Currency);
+				}
+			}
             return true;
         }
 		
