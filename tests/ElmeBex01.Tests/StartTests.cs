@@ -1,5 +1,4 @@
 using System.Threading;
-using System.Threading.Tasks;
 using NinjaTrader.Cbi;
 using NinjaTrader.NinjaScript;
 
@@ -55,7 +54,9 @@ namespace Tests
         public void Terminated_ends_the_main_loop()
         {
             using Session session = new Session().Connected();
-            Assert.True(Task.Run(() => session.strategy.SetState(State.Terminated)).Wait(5000));
+            Thread terminate = new Thread(() => session.strategy.SetState(State.Terminated));
+            terminate.Start();
+            Assert.True(terminate.Join(5000));
         }
     }
 }
