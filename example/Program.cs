@@ -1,4 +1,4 @@
-// Plays NinjaTrader opening a chart of ES 12-26 with ElmeBex01 on account Sim101:
+// Plays NinjaTrader opening a chart of ES 12-26 with ElmeBex01 on a simulated account:
 //   dotnet run --project example -- input_client_token=DEMO input_host=127.0.0.1 [name=value ...]
 // then reads "price <instrument> <value>" lines, which move that market, until end of input.
 using System;
@@ -9,7 +9,7 @@ using NinjaTrader.Cbi;
 using NinjaTrader.Gui.Chart;
 using NinjaTrader.NinjaScript;
 
-Account account = new Account("Sim101", 100000);
+Account account = new Account(100000);
 Account.All.Add(account);
 Instrument instrument = new Instrument("ES 12-26", 0.25, 6000);
 ChartControl chart = new ChartControl();

@@ -102,13 +102,11 @@ namespace NinjaTrader.Cbi
         readonly List<Position> positions = new List<Position>();
         double cash;
 
-        public string Name { get; }
         public event Action<Order> OrderUpdate;
         public event Action<Position> PositionUpdate;
 
-        public Account(string name, double cash_value)
+        public Account(double cash_value)
         {
-            Name = name;
             cash = cash_value;
         }
 

@@ -14,7 +14,7 @@ namespace Tests
         static ElmeBex01 New_Strategy()
         {
             Account.All.Clear();
-            Account.All.Add(new Account("Sim101", 100000));
+            Account.All.Add(new Account(100000));
             ElmeBex01 strategy = new ElmeBex01();
             strategy.the_trade_API = new TradeAPI();
             strategy.the_ea_halt_activate_manager = new EaHaltActivateManager();

@@ -20,7 +20,7 @@ namespace Tests
     {
         public const string Token = "DEMO";
         public readonly Relay relay;
-        public readonly Account account = new Account("Sim101", 100000);
+        public readonly Account account = new Account(100000);
         public readonly Instrument instrument = new Instrument("ES 12-26", 0.25, 6000);
         public readonly ChartControl chart = new ChartControl();
         public ElmeBex01 strategy;
