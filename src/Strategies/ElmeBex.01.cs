@@ -401,6 +401,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             else
             {
                 NinjaScript.Log("Disconnected from AlriNo Server", LogLevel.Information);
+                Thread.Sleep(1000);
                 re_connect();
                 return true;
             }

@@ -64,6 +64,11 @@ namespace Tests
             lock (log) return log.Any(l => l.Contains(text));
         }
 
+        public int Count(string text)
+        {
+            lock (log) return log.Count(l => l.Contains(text));
+        }
+
         public string Chart => chart.Text("comment") ?? "";
 
         public static bool Wait(Func<bool> condition, int milliseconds = 10000)

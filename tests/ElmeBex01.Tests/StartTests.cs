@@ -43,6 +43,15 @@ namespace Tests
         }
 
         [Fact]
+        public void A_stopped_relay_is_awaited_at_the_connected_pace()
+        {
+            using Session session = new Session().Connected();
+            session.relay.Stop();
+            Thread.Sleep(3000);
+            Assert.InRange(session.Count("Disconnected from AlriNo Server"), 1, 5);
+        }
+
+        [Fact]
         public void No_account_stops_with_ES0053()
         {
             using Session session = new Session(with_account: false).Start();
