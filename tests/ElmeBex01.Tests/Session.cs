@@ -59,10 +59,7 @@ namespace Tests
             Assert.True(Wait(() => Logged("Received Message \"" + line)), "not received: " + line);
         }
 
-        public bool Logged(string text)
-        {
-            lock (log) return log.Any(l => l.Contains(text));
-        }
+        public bool Logged(string text) => Count(text) > 0;
 
         public int Count(string text)
         {
