@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using NinjaTrader.Cbi;
@@ -52,6 +53,23 @@ namespace Tests
             session.Send("N_SIGNAL=SELL|N_SYMBOL=ES 12-26|N_QTY=1|N_SL_PCT=1|N_TP_PRICE=5900|");
             Assert.Equal(5900, Working(session, OrderAction.Buy, OrderType.Limit).LimitPrice);
             Assert.Equal(5997 * 1.01, Working(session, OrderAction.Buy, OrderType.StopMarket).StopPrice, 6);
+        }
+
+        [Fact]
+        public void Dotted_prices_read_the_same_under_a_comma_decimal_culture()
+        {
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using Session session = new Session().Connected();
+                session.Send("N_SIGNAL=SELL|N_SYMBOL=ES 12-26|N_QTY=1|N_SL_PRICE=6002.5|N_TP_PRICE=5990.5|");
+                Assert.Equal(5990.5, Working(session, OrderAction.Buy, OrderType.Limit).LimitPrice);
+                Assert.Equal(6002.5, Working(session, OrderAction.Buy, OrderType.StopMarket).StopPrice);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using System.Reflection;
 using System.Windows.Media;
 using System.Xml.Serialization;
@@ -213,7 +214,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
                 else if (remaining_field_names[i] == "TP")
                 {
-                    tp = Convert.ToDouble(remaining_field_values[i]);
+                    tp = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_tp = true;
                 }
                 else if (remaining_field_names[i] == "COMMENT")
@@ -293,12 +294,12 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
                 else if (remaining_field_names[i] == "N_SL_PCT")
                 {
-                    n_sl_pct = Convert.ToDouble(remaining_field_values[i]);
+                    n_sl_pct = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_n_sl_pct = true;
                 }
                 else if (remaining_field_names[i] == "N_SL_PRICE")
                 {
-                    n_sl_price = Convert.ToDouble(remaining_field_values[i]);
+                    n_sl_price = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_n_sl_price = true;
                 }
                 else if (remaining_field_names[i] == "N_TP_PIPS")
@@ -308,12 +309,12 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
                 else if (remaining_field_names[i] == "N_TP_PCT")
                 {
-                    n_tp_pct = Convert.ToDouble(remaining_field_values[i]);
+                    n_tp_pct = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_n_tp_pct = true;
                 }
                 else if (remaining_field_names[i] == "N_TP_PRICE")
                 {
-                    n_tp_price = Convert.ToDouble(remaining_field_values[i]);
+                    n_tp_price = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_n_tp_price = true;
                 }
                 else if (remaining_field_names[i] == "N_PRICE_PIPS")
@@ -323,12 +324,12 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
                 else if (remaining_field_names[i] == "N_PRICE_PCT")
                 {
-                    n_price_pct = Convert.ToDouble(remaining_field_values[i]);
+                    n_price_pct = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_n_price_pct = true;
                 }
                 else if (remaining_field_names[i] == "N_PRICE_EXACT")
                 {
-                    n_price_exact = Convert.ToDouble(remaining_field_values[i]);
+                    n_price_exact = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_n_price_exact = true;
                 }
                 else if (remaining_field_names[i] == "BETRIGGER")
@@ -358,27 +359,27 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
                 else if (remaining_field_names[i] == "RISK_LOTS")
                 {
-                    risk_lots = Convert.ToDouble(remaining_field_values[i]);
+                    risk_lots = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_risk_lots = true;
                 }
                 else if (remaining_field_names[i] == "RISK_CNCY_AMT")
                 {
-                    risk_cncy_amt = Convert.ToDouble(remaining_field_values[i]);
+                    risk_cncy_amt = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_risk_cncy_amt = true;
                 }
                 else if (remaining_field_names[i] == "RISK_PCT_BAL_LOSS")
                 {
-                    risk_pct_bal_loss = Convert.ToDouble(remaining_field_values[i]);
+                    risk_pct_bal_loss = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_risk_pct_bal_loss = true;
                 }
                 else if (remaining_field_names[i] == "RISK_PCT_BAL_MGN")
                 {
-                    risk_pct_bal_mgn = Convert.ToDouble(remaining_field_values[i]);
+                    risk_pct_bal_mgn = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_risk_pct_bal_mgn = true;
                 }
                 else if (remaining_field_names[i] == "RISK")
                 {
-                    risk = Convert.ToDouble(remaining_field_values[i]);
+                    risk = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_risk = true;
                 }
                 else if (remaining_field_names[i] == "SL_PIPS")
@@ -388,17 +389,17 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
                 else if (remaining_field_names[i] == "SL_PCT")
                 {
-                    sl_pct = Convert.ToDouble(remaining_field_values[i]);
+                    sl_pct = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_sl_pct = true;
                 }
                 else if (remaining_field_names[i] == "SL_PRICE")
                 {
-                    sl_price = Convert.ToDouble(remaining_field_values[i]);
+                    sl_price = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_sl_price = true;
                 }
                 else if (remaining_field_names[i] == "SL")
                 {
-                    sl = Convert.ToDouble(remaining_field_values[i]);
+                    sl = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_sl = true;
                 }
                 else if (remaining_field_names[i] == "PRICE_PIPS")
@@ -408,17 +409,17 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
                 else if (remaining_field_names[i] == "PRICE_PCT")
                 {
-                    price_pct = Convert.ToDouble(remaining_field_values[i]);
+                    price_pct = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_price_pct = true;
                 }
                 else if (remaining_field_names[i] == "PRICE_EXACT")
                 {
-                    price_exact = Convert.ToDouble(remaining_field_values[i]);
+                    price_exact = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_price_exact = true;
                 }
                 else if (remaining_field_names[i] == "PRICE")
                 {
-                    price = Convert.ToDouble(remaining_field_values[i]);
+                    price = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_price = true;
                 }
                 else if (remaining_field_names[i] == "TP_PIPS")
@@ -428,37 +429,37 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
                 else if (remaining_field_names[i] == "TP_PCT")
                 {
-                    tp_pct = Convert.ToDouble(remaining_field_values[i]);
+                    tp_pct = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_tp_pct = true;
                 }
                 else if (remaining_field_names[i] == "TP_PRICE")
                 {
-                    tp_price = Convert.ToDouble(remaining_field_values[i]);
+                    tp_price = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_tp_price = true;
                 }
                 else if (remaining_field_names[i] == "ACCFILTER_BAL")
                 {
-                    accfilter_bal = Convert.ToDouble(remaining_field_values[i]);
+                    accfilter_bal = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_accfilter_bal = true;
                 }
                 else if (remaining_field_names[i] == "ACCFILTER_EQT")
                 {
-                    accfilter_eqt = Convert.ToDouble(remaining_field_values[i]);
+                    accfilter_eqt = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_accfilter_eqt = true;
                 }
                 else if (remaining_field_names[i] == "ACCFILTER_MGN")
                 {
-                    accfilter_mgn = Convert.ToDouble(remaining_field_values[i]);
+                    accfilter_mgn = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_accfilter_mgn = true;
                 }
                 else if (remaining_field_names[i] == "ACCFILTER_MGN_PCT")
                 {
-                    accfilter_mgn_pct = Convert.ToDouble(remaining_field_values[i]);
+                    accfilter_mgn_pct = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_accfilter_mgn_pct = true;
                 }
                 else if (remaining_field_names[i] == "ACCFILTER")
                 {
-                    accfilter = Convert.ToDouble(remaining_field_values[i]);
+                    accfilter = Convert.ToDouble(remaining_field_values[i], CultureInfo.InvariantCulture);
                     is_exist_accfilter = true;
                 }
             }
