@@ -11,7 +11,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 		}
 		public void reset(ElmeBex01 trading_router)
 		{
-			this.initial_equity_since_start = trading_router.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY();
+			this.initial_equity_since_start = trading_router.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY(trading_router);
 			this.start_time = trading_router.the_trade_API.MY_LocalTime();
 		}
 		public void initialize(ElmeBex01 trading_router)
@@ -20,7 +20,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 		}
 		public void run(ElmeBex01 trading_router, Settings the_settings)
 		{
-			double equity = trading_router.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY();
+			double equity = trading_router.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY(trading_router);
 			bool is_cumulative_profit = false;
 			if (the_settings.cumulative_profit != 0)
 			{

@@ -63,7 +63,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 				CHECK_DAILY_PROFIT_LOSS_ON_START.CHECK_DAILY_PROFIT_LOSS_ON_START_ON)
 			{
 				this.last_daily_check_equity =
-					trading_router.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY();
+					trading_router.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY(trading_router);
 				this.is_checked = true;
 			}
 		}
@@ -85,7 +85,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 				now_1 > this.last_daily_check_time.AddSeconds(20.0 * 3600.0))
 			{
 				this.last_daily_check_equity =
-					trading_router.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY();
+					trading_router.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY(trading_router);
 				this.is_checked = true;
 				this.last_daily_check_time = now_1;
 			}
@@ -95,7 +95,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 			}
 
 			double equity =
-				trading_router.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY();
+				trading_router.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY(trading_router);
 
 			if (the_settings.daily_profit != 0)
 			{

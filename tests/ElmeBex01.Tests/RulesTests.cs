@@ -15,7 +15,7 @@ namespace Tests
         {
             Account.All.Clear();
             Account.All.Add(new Account(100000));
-            ElmeBex01 strategy = new ElmeBex01();
+            ElmeBex01 strategy = new ElmeBex01 { Account = Account.All[0] };
             strategy.the_trade_API = new TradeAPI();
             strategy.the_ea_halt_activate_manager = new EaHaltActivateManager();
             strategy.the_daily_risk_management = new DailyRiskManagement();

@@ -1045,24 +1045,24 @@ namespace NinjaTrader.NinjaScript.Strategies
             ;
         }
 
-        public double MY_AccountInfoDouble_ACCOUNT_BALANCE()
+        public double MY_AccountInfoDouble_ACCOUNT_BALANCE(ElmeBex01 the_strategy)
         {
-            return (Account.All[0].Get(AccountItem.CashValue, Currency.UsDollar));
+            return (the_strategy.Account.Get(AccountItem.CashValue, Currency.UsDollar));
         }
 
-        public double MY_AccountInfoDouble_ACCOUNT_EQUITY()
+        public double MY_AccountInfoDouble_ACCOUNT_EQUITY(ElmeBex01 the_strategy)
         {
-            return (Account.All[0].Get(AccountItem.NetLiquidation, Currency.UsDollar));
+            return (the_strategy.Account.Get(AccountItem.NetLiquidation, Currency.UsDollar));
         }
 
-        public double MY_AccountInfoDouble_ACCOUNT_MARGIN_FREE()
+        public double MY_AccountInfoDouble_ACCOUNT_MARGIN_FREE(ElmeBex01 the_strategy)
         {
-            return (Account.All[0].Get(AccountItem.ExcessIntradayMargin, Currency.UsDollar));
+            return (the_strategy.Account.Get(AccountItem.ExcessIntradayMargin, Currency.UsDollar));
         }
 
-        public double MY_AccountInfoDouble_ACCOUNT_MARGIN_LEVEL()
+        public double MY_AccountInfoDouble_ACCOUNT_MARGIN_LEVEL(ElmeBex01 the_strategy)
         {
-            return (Account.All[0].Get(AccountItem.InitialMargin, Currency.UsDollar));
+            return (the_strategy.Account.Get(AccountItem.InitialMargin, Currency.UsDollar));
         }
     }
 

@@ -13,7 +13,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 		{
 			// if account filter has greater precedence than the rest
 			if(remaining_field_detail.is_exist_accfilter_bal) {
-				double accbal = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_BALANCE();
+				double accbal = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_BALANCE(tr);
 				if(accbal <= remaining_field_detail.accfilter_bal)
 				{
 					tr.the_trade_API.MY_Print(tr, "Account balance is "+accbal.ToString()+
@@ -23,7 +23,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 				return true;
 			} 
 			if(remaining_field_detail.is_exist_accfilter_eqt) {
-				double acceqt = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY();
+				double acceqt = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY(tr);
 				if(acceqt <= remaining_field_detail.accfilter_eqt)
 				{
                     tr.the_trade_API.MY_Show_Error(tr, "Account equity is " + acceqt.ToString() +
@@ -33,7 +33,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 				return true;
 			}
 			if(remaining_field_detail.is_exist_accfilter_mgn) {
-				double accmgn = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_MARGIN_FREE();
+				double accmgn = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_MARGIN_FREE(tr);
 				if(accmgn <= remaining_field_detail.accfilter_mgn)
 				{
                     tr.the_trade_API.MY_Show_Error(tr, "Account free margin is " + accmgn.ToString() +
@@ -43,7 +43,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 				return true;
 			}
 			if(remaining_field_detail.is_exist_accfilter_mgn_pct) {
-				double accmgnpct = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_MARGIN_LEVEL();
+				double accmgnpct = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_MARGIN_LEVEL(tr);
 				if( accmgnpct != 0.0 && 
 					accmgnpct <= remaining_field_detail.accfilter_mgn_pct ) 
 				{
@@ -56,7 +56,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 			// if can't find account filter precedence, check EA setting
 			if(remaining_field_detail.is_exist_accfilter) {
 				if(the_settings.account_filte_type == ACCOUNT_FILTER_TYPE.ACCOUNT_FILTER_BALANCE) {
-					double accbal = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_BALANCE();
+					double accbal = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_BALANCE(tr);
 					if(accbal <= remaining_field_detail.accfilter)
 					{
 						tr.the_trade_API.MY_Show_Error(tr, "Account balance is "+accbal.ToString()+
@@ -65,7 +65,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 					}
 					return true;
 				} else if(the_settings.account_filte_type == ACCOUNT_FILTER_TYPE.ACCOUNT_FILTER_EQUITY) {
-					double acceqt = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY();
+					double acceqt = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY(tr);
 					if(acceqt <= remaining_field_detail.accfilter)
 					{
 						tr.the_trade_API.MY_Show_Error(tr, "Account equity is "+acceqt.ToString()+
@@ -74,7 +74,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 					}
 					return true;
 				} else if(the_settings.account_filte_type == ACCOUNT_FILTER_TYPE.ACCOUNT_FILTER_FREE_MARGIN) {
-					double accmgn = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_MARGIN_FREE();
+					double accmgn = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_MARGIN_FREE(tr);
 					if(accmgn <= remaining_field_detail.accfilter)
 					{
 						tr.the_trade_API.MY_Show_Error(tr, "Account free margin is "+accmgn.ToString()+
@@ -83,7 +83,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 					}
 					return true;
 				} else if(the_settings.account_filte_type == ACCOUNT_FILTER_TYPE.ACCOUNT_FILTER_MARGIN_PERCENTAGE) {
-					double accmgnpct = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_MARGIN_LEVEL();
+					double accmgnpct = tr.the_trade_API.MY_AccountInfoDouble_ACCOUNT_MARGIN_LEVEL(tr);
 					if( accmgnpct != 0.0 && 
 						accmgnpct <= remaining_field_detail.accfilter ) 
 					{
@@ -114,7 +114,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 				// make sure all is positive, in order to make the trade
 				double net_profit = 0;
 				if(!lib_symbol_direction_positions_net_profit(symbol, 
-					trade_direction, ref net_profit))
+					trade_direction, ref net_profit, tr))
 					{ return false; }
 				if(net_profit >= 0) { return true; } else { return false; }
 			}
@@ -129,11 +129,11 @@ namespace NinjaTrader.NinjaScript.Strategies
 		}
 		
 		public bool lib_symbol_direction_positions_net_profit(string symbol, TRADE_MANAGER_TRADE_DIRECTION trade_direction, 
-		ref double net_profit)
+		ref double net_profit, ElmeBex01 tr)
 		{
 			net_profit = 0;
 			MarketPosition direction = trade_direction == TRADE_MANAGER_TRADE_DIRECTION.TRADE_MANAGER_TRADE_DIRECTION_BUY ? MarketPosition.Long : MarketPosition.Short;
-			foreach (Position position in Account.All[0].Positions)
+			foreach (Position position in tr.Account.Positions)
 			{
 				if (position.Instrument.FullName == symbol && position.MarketPosition == direction)
 				{
