@@ -1,4 +1,5 @@
 using System.Threading;
+using Example;
 using NinjaTrader.Cbi;
 using NinjaTrader.NinjaScript;
 
@@ -14,6 +15,16 @@ namespace Tests
             Assert.True(Session.Wait(() => session.Chart.Contains(" Strategy is active") && session.Chart.Contains("Strategy in Active Hour: Yes")), session.Chart);
             session.Send("N_SIGNAL=BUY|N_SYMBOL=ES 12-26|N_QTY=2|");
             Assert.True(Session.Wait(() => session.Position?.MarketPosition == MarketPosition.Long && session.Position.Quantity == 2));
+        }
+
+        [Fact]
+        public void Without_a_chart_it_registers_and_trades()
+        {
+            using Session session = new Session();
+            session.strategy = Host.Load(session.instrument, null, "input_client_token=" + Session.Token, "input_host=127.0.0.1");
+            Assert.True(Session.Wait(() => session.Logged("Server is connected!")));
+            session.Send("N_SIGNAL=BUY|N_SYMBOL=ES 12-26|N_QTY=1|");
+            Assert.True(Session.Wait(() => session.Position?.Quantity == 1));
         }
 
         [Fact]

@@ -995,6 +995,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
         public void MY_Comment(ElmeBex01 the_strategy, string comment_str)
         {
+            if (the_strategy.ChartControl == null) return;
             Draw.TextFixed(the_strategy, "comment", comment_str, TextPosition.TopLeft, the_strategy.ChartControl.Properties.ChartText, the_strategy.ChartControl.Properties.LabelFont, Brushes.Blue, Brushes.Transparent, 0);
         }
 
