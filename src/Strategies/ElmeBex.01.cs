@@ -7,6 +7,7 @@ using System;
 using System.Linq;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -29,8 +30,8 @@ namespace NinjaTrader.NinjaScript.Strategies
     {
 		private byte[] receive_message_buffer = new byte[1024];
 		private byte[] global_received_message_for_process = new byte[1024];
-		private Dictionary<string, TP_SL_Info> signal_name_to_tp_map = new Dictionary<string, TP_SL_Info>();
-		private Dictionary<string, TP_SL_Info> signal_name_to_sl_map = new Dictionary<string, TP_SL_Info>();
+		private ConcurrentDictionary<string, TP_SL_Info> signal_name_to_tp_map = new ConcurrentDictionary<string, TP_SL_Info>();
+		private ConcurrentDictionary<string, TP_SL_Info> signal_name_to_sl_map = new ConcurrentDictionary<string, TP_SL_Info>();
 		
         protected override void OnOrderUpdate(Order order, double limitPrice, double stopPrice,
             int quantity, int filled, double averageFillPrice,
@@ -55,7 +56,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 							OrderType.Limit, tp.quantity, priceToUse, 0, "TPSL" + order.Name,
                             "TP" + order.Name);	
 					}
-					signal_name_to_tp_map.Remove(order.Name);
+					signal_name_to_tp_map.TryRemove(order.Name, out _);
 				}			
 				TP_SL_Info sl;
 				if (signal_name_to_sl_map.TryGetValue(order.Name, out sl))
@@ -74,7 +75,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 							OrderType.StopMarket, sl.quantity, 0, priceToUse, "TPSL" + order.Name,
                             "SL" + order.Name);	
 					}
-					signal_name_to_sl_map.Remove(order.Name);
+					signal_name_to_sl_map.TryRemove(order.Name, out _);
 				}	
 			}
         }
@@ -1218,8 +1219,8 @@ namespace NinjaTrader.NinjaScript.Strategies
                                     {
                                         CancelOrder(ord);
                                         NinjaScript.Log("CancelOrder " + ord.Name, LogLevel.Information);
-                                        signal_name_to_sl_map.Remove(ord.Name);
-                                        signal_name_to_tp_map.Remove(ord.Name);
+                                        signal_name_to_sl_map.TryRemove(ord.Name, out _);
+                                        signal_name_to_tp_map.TryRemove(ord.Name, out _);
                                     }
                                     catch (System.Exception e4)
                                     {
@@ -1282,8 +1283,8 @@ namespace NinjaTrader.NinjaScript.Strategies
                                     {
                                         CancelOrder(ord);
                                         NinjaScript.Log("CancelOrder " + ord.Name, LogLevel.Information);
-                                        signal_name_to_sl_map.Remove(ord.Name);
-                                        signal_name_to_tp_map.Remove(ord.Name);
+                                        signal_name_to_sl_map.TryRemove(ord.Name, out _);
+                                        signal_name_to_tp_map.TryRemove(ord.Name, out _);
                                     }
                                     catch (System.Exception e4)
                                     {
