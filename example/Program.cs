@@ -31,6 +31,7 @@ while ((line = Console.ReadLine()) != null)
     string name = string.Join(" ", words.Skip(1).Take(words.Length - 2));
     Instrument moved = Instrument.GetInstrument(name);
     if (moved == null) Console.WriteLine("unknown instrument " + name);
-    else account.Update_Price(moved, double.Parse(words[words.Length - 1], CultureInfo.InvariantCulture));
+    else if (!double.TryParse(words[words.Length - 1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double price)) Console.WriteLine("not a price: " + words[words.Length - 1]);
+    else account.Update_Price(moved, price);
 }
 strategy.SetState(State.Terminated);

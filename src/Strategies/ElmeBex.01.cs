@@ -745,6 +745,10 @@ namespace NinjaTrader.NinjaScript.Strategies
                 {
                     main_thread.Join();
                 }
+                if (socket != null)
+                {
+                    socket.Close();
+                }
             }
         }
 
@@ -1644,11 +1648,11 @@ namespace NinjaTrader.NinjaScript.Strategies
 				double n_price_stop = 0;
                 if (remaining_field_detail.is_exist_n_price_pips)
                 {
-                    n_price_stop = GetCurrentAsk(symbol_barindex) - remaining_field_detail.n_price_pips * BarsArray[symbol_barindex].Instrument.MasterInstrument.TickSize;
+                    n_price_stop = GetCurrentBid(symbol_barindex) - remaining_field_detail.n_price_pips * BarsArray[symbol_barindex].Instrument.MasterInstrument.TickSize;
                 }
                 else if (remaining_field_detail.is_exist_n_price_pct)
                 {
-                    n_price_stop = GetCurrentAsk(symbol_barindex) * (1.0 - Convert.ToDouble(remaining_field_detail.n_price_pct) / 100.0);
+                    n_price_stop = GetCurrentBid(symbol_barindex) * (1.0 - Convert.ToDouble(remaining_field_detail.n_price_pct) / 100.0);
                 }
                 else if (remaining_field_detail.is_exist_n_price_exact)
                 {

@@ -192,7 +192,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 
             try
             {
-                StreamReader symbols_file = new StreamReader(NinjaTrader.Core.Globals.UserDataDir + "TradingRouter\\symbols.txt");
+                using StreamReader symbols_file = new StreamReader(NinjaTrader.Core.Globals.UserDataDir + "TradingRouter\\symbols.txt");
                 string line = symbols_file.ReadLine();
                 while (line != null)
                 {
