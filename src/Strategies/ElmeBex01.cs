@@ -128,7 +128,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         {
 			if (remaining_field_detail.is_exist_n_sl_pips)
 			{
-				signal_name_to_sl_map[signal_name] = new TP_SL_Info(symbol_barindex, remaining_field_detail.n_qty, order_action, TP_SL_TYPE.PIPS, remaining_field_detail.n_sl_pips, (double)0);
+				signal_name_to_sl_map[signal_name] = new TP_SL_Info(symbol_barindex, remaining_field_detail.n_qty, order_action, TP_SL_TYPE.PIPS, remaining_field_detail.n_sl_pips, 0);
 			}
 			else if (remaining_field_detail.is_exist_n_sl_pct)
 			{
@@ -141,7 +141,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 	
 			if (remaining_field_detail.is_exist_n_tp_pips)
 			{
-				signal_name_to_tp_map[signal_name] = new TP_SL_Info(symbol_barindex, remaining_field_detail.n_qty, order_action, TP_SL_TYPE.PIPS, remaining_field_detail.n_tp_pips, (double)0);
+				signal_name_to_tp_map[signal_name] = new TP_SL_Info(symbol_barindex, remaining_field_detail.n_qty, order_action, TP_SL_TYPE.PIPS, remaining_field_detail.n_tp_pips, 0);
 			}
 			else if (remaining_field_detail.is_exist_n_tp_pct)
 			{
@@ -460,7 +460,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 {
                     while (socket.Available > 0)
                     {
-                        byte[] received_message_buffer = Enumerable.Repeat<byte>((byte)0, 1024).ToArray();
+                        byte[] received_message_buffer = Enumerable.Repeat<byte>(0, 1024).ToArray();
 
                         int nRead = socket.Receive(received_message_buffer, 1024, SocketFlags.None);
                         int last_message_start_position = 0;
@@ -1051,7 +1051,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
                 else if (remaining_field_detail.is_exist_n_price_pct)
                 {
-                    n_price_limit = GetCurrentAsk(symbol_barindex) * (1.0 - Convert.ToDouble(remaining_field_detail.n_price_pct) / 100.0);
+                    n_price_limit = GetCurrentAsk(symbol_barindex) * (1.0 - remaining_field_detail.n_price_pct / 100.0);
                 }
                 else if (remaining_field_detail.is_exist_n_price_exact)
                 {
@@ -1155,7 +1155,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
                 else if (remaining_field_detail.is_exist_n_price_pct)
                 {
-                    n_price_stop = GetCurrentAsk(symbol_barindex) * (1.0 + Convert.ToDouble(remaining_field_detail.n_price_pct) / 100.0);
+                    n_price_stop = GetCurrentAsk(symbol_barindex) * (1.0 + remaining_field_detail.n_price_pct / 100.0);
                 }
                 else if (remaining_field_detail.is_exist_n_price_exact)
                 {
@@ -1547,7 +1547,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
                 else if (remaining_field_detail.is_exist_n_price_pct)
                 {
-                    n_price_limit = GetCurrentBid(symbol_barindex) * (1.0 + Convert.ToDouble(remaining_field_detail.n_price_pct) / 100.0);
+                    n_price_limit = GetCurrentBid(symbol_barindex) * (1.0 + remaining_field_detail.n_price_pct / 100.0);
                 }
                 else if (remaining_field_detail.is_exist_n_price_exact)
                 {
@@ -1652,7 +1652,7 @@ namespace NinjaTrader.NinjaScript.Strategies
                 }
                 else if (remaining_field_detail.is_exist_n_price_pct)
                 {
-                    n_price_stop = GetCurrentBid(symbol_barindex) * (1.0 - Convert.ToDouble(remaining_field_detail.n_price_pct) / 100.0);
+                    n_price_stop = GetCurrentBid(symbol_barindex) * (1.0 - remaining_field_detail.n_price_pct / 100.0);
                 }
                 else if (remaining_field_detail.is_exist_n_price_exact)
                 {

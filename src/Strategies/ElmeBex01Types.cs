@@ -818,7 +818,7 @@ namespace NinjaTrader.NinjaScript.Strategies
             }
 
             int start = 0;
-	        int end = (int)the_time_str.Length - 1;
+	        int end = the_time_str.Length - 1;
 
             while (start <= end && the_time_str[start] == ' ') start++;
             while (start <= end && the_time_str[end] == ' ') end--;

@@ -25,8 +25,8 @@ namespace NinjaTrader.NinjaScript.Strategies
 			{
 				trading_router.the_ea_halt_activate_manager.halt_ea(trading_router,
 					HALT_EA_REASON.HALT_EA_REASON_DAILY_PROFIT_TARGET,
-					(ulong)(the_settings.daily_profit_target_halt_ea_hours * 3600 +
-					the_settings.daily_profit_target_halt_ea_mins * 60));
+					the_settings.daily_profit_target_halt_ea_hours * 3600 +
+					the_settings.daily_profit_target_halt_ea_mins * 60);
 			}
 		}
 		public void daily_loss_target_action(ElmeBex01 trading_router,
@@ -44,8 +44,8 @@ namespace NinjaTrader.NinjaScript.Strategies
 			{
 				trading_router.the_ea_halt_activate_manager.halt_ea(trading_router,
 					HALT_EA_REASON.HALT_EA_REASON_DAILY_LOSS_TARGET,
-					(ulong)(the_settings.daily_loss_target_halt_ea_hours * 3600 +
-					the_settings.daily_loss_target_halt_ea_mins * 60));
+					the_settings.daily_loss_target_halt_ea_hours * 3600 +
+					the_settings.daily_loss_target_halt_ea_mins * 60);
 			}
 		}
 		public void initialize(ElmeBex01 trading_router,

@@ -139,10 +139,10 @@ namespace NinjaTrader.NinjaScript.Strategies
 					if (this.is_halt_ea_reason_auto_wakeup(reason) &&
 						this.is_halt_ea_reason_auto_wakeup(this.last_halt_reason_))
 					{
-						if (local_time.AddSeconds((double)period_seconds) >
+						if (local_time.AddSeconds(period_seconds) >
 							this.halt_due_time_)
 						{
-							this.halt_due_time_ = local_time.AddSeconds((double)period_seconds);
+							this.halt_due_time_ = local_time.AddSeconds(period_seconds);
 							this.last_halt_reason_ = reason;
 							this.last_halt_time_ = server_time;
 							return;
@@ -174,7 +174,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 				local_time = now_4;
 				server_time = now_4;
 				this.last_halt_time_ = server_time;
-				this.halt_due_time_ = local_time.AddSeconds((double)period_seconds);
+				this.halt_due_time_ = local_time.AddSeconds(period_seconds);
 				this.last_halt_reason_ = reason;
 				return;
 			}
