@@ -455,7 +455,6 @@ namespace NinjaTrader.NinjaScript.Strategies
             bool bToReconnect_Server = false;
             try
             {
-                long cur_timestamp = the_trade_API.MY_GetTickCount64();
                 if (bToReconnect_Server || IsSocketConnected(socket))
                 {
                     while (socket.Available > 0)
@@ -708,8 +707,6 @@ namespace NinjaTrader.NinjaScript.Strategies
 
                 the_daily_risk_management = new DailyRiskManagement();
                 the_cumulative_risk_management = new CumulativeRiskManagement();
-
-                long tck1 = the_trade_API.MY_GetTickCount64();
 
                 if (!MY_OnInit()) return;
 

@@ -76,18 +76,16 @@ namespace NinjaTrader.NinjaScript.Strategies
 				return;
 			}
 
-			DateTime local_time;
-			DateTime now_1 = trading_router.the_trade_API.MY_LocalTime();
-			local_time = now_1;
+			DateTime local_time = trading_router.the_trade_API.MY_LocalTime();
 			if (Common.HourMinAfterHourMinBLessThanXMinutes(local_time.Hour, local_time.Minute,
 				the_settings.internal_dialy_profit_loss_check_hour,
 				the_settings.internal_daily_profit_loss_check_min, 60) &&
-				now_1 > this.last_daily_check_time.AddSeconds(20.0 * 3600.0))
+				local_time > this.last_daily_check_time.AddSeconds(20.0 * 3600.0))
 			{
 				this.last_daily_check_equity =
 					trading_router.the_trade_API.MY_AccountInfoDouble_ACCOUNT_EQUITY(trading_router);
 				this.is_checked = true;
-				this.last_daily_check_time = now_1;
+				this.last_daily_check_time = local_time;
 			}
 			if (!this.is_checked)
 			{

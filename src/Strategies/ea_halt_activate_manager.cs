@@ -84,9 +84,7 @@ namespace NinjaTrader.NinjaScript.Strategies
 			ACTIVATE_EA_REASON reason = ACTIVATE_EA_REASON.ACTIVATE_EA_REASON_JUST_START;
 			if (!this.is_active_ && this.is_halt_ea_reason_auto_wakeup(this.last_halt_reason_))
 			{
-				DateTime time;
 				DateTime now = trading_router.the_trade_API.MY_LocalTime();
-				time = now;
 				if (now <= this.halt_due_time_)
 				{
 					return;
@@ -109,13 +107,8 @@ namespace NinjaTrader.NinjaScript.Strategies
 		{
 			this.is_reset_risk_management_when_wakeup_ =
 				this.is_halt_reason_for_reset_risk_management_when_wakeup(reason);
-			DateTime local_time;
-			DateTime server_time;
-			{
-				DateTime now_3 = trading_router.the_trade_API.MY_LocalTime();
-				local_time = now_3;
-				server_time = now_3;
-			}
+			DateTime local_time = trading_router.the_trade_API.MY_LocalTime();
+			DateTime server_time = local_time;
 			if (!this.is_active_)
 			{
 				if (this.is_halt_ea_reason_command(reason))
@@ -170,9 +163,8 @@ namespace NinjaTrader.NinjaScript.Strategies
 			else
 			{
 				this.is_active_ = false;
-				DateTime now_4 = trading_router.the_trade_API.MY_LocalTime();
-				local_time = now_4;
-				server_time = now_4;
+				local_time = trading_router.the_trade_API.MY_LocalTime();
+				server_time = local_time;
 				this.last_halt_time_ = server_time;
 				this.halt_due_time_ = local_time.AddSeconds(period_seconds);
 				this.last_halt_reason_ = reason;
@@ -182,13 +174,10 @@ namespace NinjaTrader.NinjaScript.Strategies
 		public void activate_ea(ElmeBex01 trading_router,
 			ACTIVATE_EA_REASON reason)
 		{
-			DateTime server_time;
 			this.is_active_ = true;
 			this.halt_due_time_ = new DateTime();
 			this.last_activate_reason_ = reason;
-			DateTime now_5 = trading_router.the_trade_API.MY_LocalTime();
-			server_time = now_5;
-			this.last_activate_time_ = server_time;
+			this.last_activate_time_ = trading_router.the_trade_API.MY_LocalTime();
 			if (this.is_reset_risk_management_when_wakeup_)
 			{
 				trading_router.the_daily_risk_management.reset(trading_router,
