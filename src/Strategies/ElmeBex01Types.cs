@@ -40,7 +40,7 @@ namespace NinjaTrader.NinjaScript.Strategies
         public bool is_exist_comment_close_by;
         public string symbol; /* firstly use this field so that the message indicates explicitly the symbol */
         public bool is_exist_symbol;
-        public MQL_ENUM type_time;
+        public ENUM_ORDER_TYPE_TIME type_time;
         public bool is_exist_type_time;
         public string close_comment;
         public bool is_exist_close_comment;
@@ -226,28 +226,28 @@ namespace NinjaTrader.NinjaScript.Strategies
                 {
                     if (remaining_field_values[i] == "GTC")
                     {
-                        type_time = MQL_ENUM.ORDER_TIME_GTC;
+                        type_time = ENUM_ORDER_TYPE_TIME.ORDER_TIME_GTC;
                         is_exist_type_time = true;
                     }
                     else if (remaining_field_values[i] == "DAY")
                     {
-                        type_time = MQL_ENUM.ORDER_TIME_DAY;
+                        type_time = ENUM_ORDER_TYPE_TIME.ORDER_TIME_DAY;
                         is_exist_type_time = true;
                     }
                     else if (remaining_field_values[i] == "SPEC")
                     {
-                        type_time = MQL_ENUM.ORDER_TIME_SPECIFIED;
+                        type_time = ENUM_ORDER_TYPE_TIME.ORDER_TIME_SPECIFIED;
                         is_exist_type_time = true;
                     }
                     else if (remaining_field_values[i] == "SPECDAY")
                     {
-                        type_time = MQL_ENUM.ORDER_TIME_SPECIFIED_DAY;
+                        type_time = ENUM_ORDER_TYPE_TIME.ORDER_TIME_SPECIFIED_DAY;
                         is_exist_type_time = true;
                     }
                     else
                     {
                         tr.the_trade_API.MY_Show_Error(tr, "Error: Invalid lifetime " + remaining_field_values[i] + " in message. GTC is used");
-                        type_time = MQL_ENUM.ORDER_TIME_GTC;
+                        type_time = ENUM_ORDER_TYPE_TIME.ORDER_TIME_GTC;
                         is_exist_type_time = true;
                     }
                 }
